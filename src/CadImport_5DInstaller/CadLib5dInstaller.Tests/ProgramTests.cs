@@ -1,4 +1,6 @@
+using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,6 +52,29 @@ namespace CadLib5dInstaller.Tests
 
             const string withoutPlugins = "<Settings><Plugin name=\"Other.dll\" /></Settings>";
             Assert.Equal(withoutPlugins, WritePlugin(withoutPlugins, plugin5dPath));
+        }
+
+        [Fact]
+        public void GetCadLibPluginsFilePathsFindsCadLibFromRegistry()
+        {
+            const string viewerKeyName = @"SOFTWARE\WOW6432Node\CSoft\Model Studio CS\Viewer";
+            var pluginsFilePath = Path.Combine(_folder, "plugins.xml");
+            File.WriteAllText(pluginsFilePath, "<Plugins />");
+            try
+            {
+                using (var key = Registry.LocalMachine.CreateSubKey(viewerKeyName))
+                {
+                    key.SetValue("Client64", Path.Combine(_folder, "CadLib.exe"));
+                }
+                Assert.Equal(new[] { pluginsFilePath }, (List<string>)CallProgram("GetCadLibPluginsFilePaths"));
+
+                File.Delete(pluginsFilePath);
+                Assert.Empty((List<string>)CallProgram("GetCadLibPluginsFilePaths"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(viewerKeyName, false);
+            }
         }
     }
 }

@@ -66,6 +66,12 @@ namespace CadLib5dInstaller
         {
             var results = new List<string>();
             
+            var cadLibLocation = GetCadLibLocation();
+            if (!string.IsNullOrEmpty(cadLibLocation))
+            {
+                results.Add(Path.Combine(cadLibLocation, "plugins.xml"));
+            }
+
             var newCadLibLocation = GetNewCadLibLocation();
             if (!string.IsNullOrEmpty(newCadLibLocation))
             {
