@@ -23,10 +23,10 @@ namespace CadLib5dInstaller
         {
             InitializeComponent();
             AddHandler(Validation.ErrorEvent, new RoutedEventHandler(OnErrorEvent));
-            SourceInitialized += OnInitialized;
+            SourceInitialized += OnSourceInitialized;
         }
 
-        private void OnInitialized(object sender, EventArgs e)
+        private void OnSourceInitialized(object sender, EventArgs e)
         {
             MinHeight = MaxHeight = Math.Ceiling(ActualHeight);
         }
